@@ -144,6 +144,7 @@ namespace RegComPlus
             this.RunCommand.Size = new System.Drawing.Size(152, 24);
             this.RunCommand.TabIndex = 3;
             this.RunCommand.Text = "RunCommand";
+            this.RunCommand.Click += new System.EventHandler(this.RunCommand_Click);
             // 
             // tbDLLLocation
             // 
@@ -791,6 +792,11 @@ namespace RegComPlus
         }
         #region MyCode
         
+        private void RunCommand_Click(object sender, System.EventArgs e)
+        {
+            processComponent(tbDLLLocation.Text, textBox2.Text);
+        }
+
         private void RegPH_Click(object sender, System.EventArgs e)
         {
             RegComPlusLib rc = new RegComPlusLib();

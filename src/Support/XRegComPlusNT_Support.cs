@@ -18,15 +18,15 @@ namespace Support
 		/// </summary>
 		public static String DetermineRootPath(String AbsolutePath, String RelativePath)
 			{
-			RENTETIA.Log.Output("AbsolutePath=" + AbsolutePath);
-			RENTETIA.Log.Output("RelativePath=" + RelativePath);
+			XIN.Log.Output("AbsolutePath=" + AbsolutePath);
+			XIN.Log.Output("RelativePath=" + RelativePath);
 			String tRoot = null;
 			if (AbsolutePath.EndsWith(RelativePath) == true)
 				{
 				tRoot = AbsolutePath.Substring(0, AbsolutePath.Length-RelativePath.Length);
 				}
 
-			RENTETIA.Log.Output("result=" + tRoot);
+			XIN.Log.Output("result=" + tRoot);
 			return tRoot;
 			}
 
@@ -116,23 +116,23 @@ namespace Support
 		/// </summary>
 		public static String ExtractAssembly(String PVAssembly, Assembly LocalObj)
 		{
-			RENTETIA.Log.Output("PVAssembly=" + PVAssembly);
-			RENTETIA.Log.Output("LocalObj.ToString()=" + LocalObj.GetName().FullName);
+			XIN.Log.Output("PVAssembly=" + PVAssembly);
+			XIN.Log.Output("LocalObj.ToString()=" + LocalObj.GetName().FullName);
 
 			// The extracted file is written beside the given assembly under the resource's short
 			// name.
 			String tFilePath = System.IO.Path.GetDirectoryName(LocalObj.Location) + "\\" + PVAssembly;
 
-			RENTETIA.Log.Output("tFilePath=" + tFilePath);
+			XIN.Log.Output("tFilePath=" + tFilePath);
 
 			String tNS = LocalObj.GetType().Namespace;
-			RENTETIA.Log.Output("tNS=" + tNS);
+			XIN.Log.Output("tNS=" + tNS);
 
 			// A null result here makes the copy below throw, which the catch only logs; the path
 			// is returned either way.
 			System.IO.Stream tResourceStream = FindResourceStream(PVAssembly,LocalObj);
 
-			RENTETIA.Log.Output("Stream Out Assembly to >" + tFilePath);
+			XIN.Log.Output("Stream Out Assembly to >" + tFilePath);
 
 			try
 			{
@@ -145,8 +145,8 @@ namespace Support
 			}
 			catch(Exception Exp)
 			{
-				RENTETIA.Log.Output("[ExtractAssembly]exception: " + Exp.Message.ToString());
-				RENTETIA.Log.Output("[ExtractAssembly]inner exception: " + (Exp.InnerException != null ? Exp.InnerException.ToString() : ""));
+				XIN.Log.Output("[ExtractAssembly]exception: " + Exp.Message.ToString());
+				XIN.Log.Output("[ExtractAssembly]inner exception: " + (Exp.InnerException != null ? Exp.InnerException.ToString() : ""));
 				
 			}
 
@@ -155,8 +155,8 @@ namespace Support
 		
 		public static System.IO.Stream FindResourceStream(string PVAssembly, Assembly LocalObj)
 		{
-			RENTETIA.Log.Output("PVAssembly=" + PVAssembly);
-			RENTETIA.Log.Output("LocalObj.ToString()=" + LocalObj.GetName().FullName);
+			XIN.Log.Output("PVAssembly=" + PVAssembly);
+			XIN.Log.Output("LocalObj.ToString()=" + LocalObj.GetName().FullName);
 
 			System.IO.Stream tResourceStream = null;
 
@@ -165,7 +165,7 @@ namespace Support
 			// the name, the last one wins.
 			for (int i = 0; i < names.Length; i++)
 				{
-				RENTETIA.Log.Output("names[" + i.ToString() + "]=" + names[i]);
+				XIN.Log.Output("names[" + i.ToString() + "]=" + names[i]);
 				// Matching ignores case and uses only the end of the resource name, since names
 				// carry a namespace prefix.
 				if (names[i].ToLower().EndsWith(PVAssembly.ToLower()) == true)
