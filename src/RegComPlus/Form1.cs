@@ -881,10 +881,10 @@ namespace RegComPlus
         private void tbDLLLocation_DragDrop(object sender, System.Windows.Forms.DragEventArgs e)
         {
             e.Data.GetFormats();
-            // "FileNameW" holds an array of dropped paths, and only the first is used. A drag
-            // without file names makes the cast throw.
+            // "FileNameW" holds an array of dropped paths (under Mono the first path alone), and
+            // only the first is used. A drag without file names makes the cast throw.
             object data=e.Data.GetData("FileNameW");
-            string fileName =(string)((object [])data)[0];
+            string fileName = data as string ?? (string)((object [])data)[0];
             this.tbDLLLocation.Text = fileName;
 
 
@@ -894,7 +894,7 @@ namespace RegComPlus
         {
             e.Data.GetFormats();
             object data=e.Data.GetData("FileNameW");
-            string fileName =(string)((object [])data)[0];
+            string fileName = data as string ?? (string)((object [])data)[0];
             // The effect is Copy for anything that gets past the lookup above.
             e.Effect = System.Windows.Forms.DragDropEffects.Copy;
         }

@@ -3,6 +3,7 @@ using System.EnterpriseServices;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using Microsoft.Win32;
 using RegComPlus;
 using Xunit;
 
@@ -46,6 +47,11 @@ namespace XRegComPlus.Tests
             Environment.ExitCode = 0;
             Environment.SetEnvironmentVariable("COMADMIN_CATALOG", null);
             Directory.Delete(Dir, true);
+            RegistryKey obrefen = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Obrefen");
+            if (obrefen != null && obrefen.SubKeyCount == 0 && obrefen.ValueCount == 0)
+            {
+                Registry.LocalMachine.DeleteSubKey(@"SOFTWARE\Obrefen");
+            }
         }
 
         protected static int Run(params string[] args)
