@@ -50,7 +50,7 @@ namespace COMAdmin
         public void InstallComponent(string bstrApplIdOrName, string bstrDLL, string bstrTLB, string bstrPSDLL)
         {
             XDocument doc = Catalog.Load();
-            XElement app = doc.Root.Elements("Application").FirstOrDefault(a => Catalog.SameID((string)a.Attribute("ID"), bstrApplIdOrName) || (string)a.Attribute("Name") == bstrApplIdOrName);
+            XElement app = doc.Root.Elements("Application").FirstOrDefault(a => string.Equals((string)a.Attribute("ID"), bstrApplIdOrName, StringComparison.OrdinalIgnoreCase) || (string)a.Attribute("Name") == bstrApplIdOrName);
             if (app == null)
             { throw Catalog.Error("Application not found: " + bstrApplIdOrName); }
             if (!File.Exists(bstrDLL))
@@ -72,7 +72,7 @@ namespace COMAdmin
             { throw Catalog.Error("Not an application file: " + bstrApplFile); }
             XDocument doc = Catalog.Load();
             string id = (string)app.get_Value("ID");
-            if (id == null || doc.Root.Elements("Application").Any(a => Catalog.SameID((string)a.Attribute("ID"), id)))
+            if (id == null || Catalog.Find(doc.Root, "Application", "ID", id) != null)
             { app.set_Value("ID", Catalog.NewID()); }
             Catalog.SetDefaults(app.Element);
             if (!string.IsNullOrEmpty(bstrUserId))
@@ -104,12 +104,13 @@ namespace COMAdmin
 
         private string ElementName { get { return applicationID == null ? "Application" : "Component"; } }
         private string Key { get { return applicationID == null ? "ID" : "CLSID"; } }
+        private string NameProperty { get { return applicationID == null ? "Name" : "ProgID"; } }
 
         private XElement Parent(XDocument doc)
         {
             if (applicationID == null)
             { return doc.Root; }
-            XElement app = doc.Root.Elements("Application").FirstOrDefault(a => Catalog.SameID((string)a.Attribute("ID"), applicationID));
+            XElement app = Catalog.Find(doc.Root, "Application", "ID", applicationID);
             if (app == null)
             { throw Catalog.Error("Application not found: " + applicationID); }
             return app;
@@ -118,7 +119,7 @@ namespace COMAdmin
         public void Populate()
         {
             items = Parent(Catalog.Load()).Elements(ElementName)
-                .Select(e => new CatalogObject(new XElement(e.Name, e.Attributes()), applicationID == null ? "Name" : "ProgID")).ToList();
+                .Select(e => new CatalogObject(new XElement(e.Name, e.Attributes()), NameProperty)).ToList();
             removed.Clear();
         }
 
@@ -149,7 +150,7 @@ namespace COMAdmin
 
         public object Add()
         {
-            CatalogObject item = new CatalogObject(new XElement(ElementName, new XAttribute(Key, Catalog.NewID())), applicationID == null ? "Name" : "ProgID");
+            CatalogObject item = new CatalogObject(new XElement(ElementName, new XAttribute(Key, Catalog.NewID())), NameProperty);
             if (applicationID == null)
             { Catalog.SetDefaults(item.Element); }
             item.Changed = true;
@@ -167,7 +168,7 @@ namespace COMAdmin
             int changes = 0;
             foreach (string key in removed)
             {
-                XElement e = parent.Elements(ElementName).FirstOrDefault(x => Catalog.SameID((string)x.Attribute(Key), key));
+                XElement e = Catalog.Find(parent, ElementName, Key, key);
                 if (e == null)
                 { continue; }
                 if (applicationID == null && !Catalog.IsTrue(e, "Deleteable"))
@@ -179,7 +180,7 @@ namespace COMAdmin
             {
                 item.CheckIdentity();
                 string key = (string)item.get_Value(Key);
-                XElement e = parent.Elements(ElementName).FirstOrDefault(x => Catalog.SameID((string)x.Attribute(Key), key));
+                XElement e = Catalog.Find(parent, ElementName, Key, key);
                 if (e == null)
                 { parent.Add(new XElement(ElementName, item.Element.Attributes())); }
                 else
@@ -288,9 +289,13 @@ namespace COMAdmin
             return Guid.NewGuid().ToString("B").ToUpper();
         }
 
-        internal static bool SameID(string a, string b)
+        /// <summary>
+        /// The first elementName child of parent whose keyAttribute equals key, ignoring case as
+        /// GUIDs are compared.
+        /// </summary>
+        internal static XElement Find(XElement parent, string elementName, string keyAttribute, string key)
         {
-            return a != null && b != null && a.Equals(b, StringComparison.OrdinalIgnoreCase);
+            return parent.Elements(elementName).FirstOrDefault(e => key != null && key.Equals((string)e.Attribute(keyAttribute), StringComparison.OrdinalIgnoreCase));
         }
 
         internal static COMException Error(string message)
