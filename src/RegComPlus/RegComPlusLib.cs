@@ -555,6 +555,53 @@ namespace RegComPlus
 
         public void UnInstallLegacyDLL(string AppName, string DLLName)
         {
+            Log.Output("[UnInstallLegacyDLL]");
+            Log.Output("AppName=" + AppName);
+            Log.Output("DLLName=" + DLLName);
+            try
+            {
+                COMAdmin.ICOMAdminCatalog ocatalog = new COMAdmin.COMAdminCatalog();
+                COMAdmin.ICatalogCollection oapplist = (COMAdmin.ICatalogCollection)ocatalog.GetCollection("Applications");
+
+
+                oapplist.Populate();
+                for (int j = 0; j < oapplist.Count; j++)
+                {
+                    COMAdmin.ICatalogObject comappo = (COMAdmin.ICatalogObject)oapplist.get_Item(j);
+                    if (comappo.Name.ToString() == AppName)
+                    {
+                        object appID = comappo.get_Value("ID");
+
+                        COMAdmin.ICatalogCollection components = (COMAdmin.ICatalogCollection)oapplist.GetCollection("Components", appID);
+                        components.Populate();
+                        // Counts down so a removal does not shift the items still to be checked.
+                        for (int i = components.Count - 1; i >= 0; i--)
+                        {
+                            string dll = Convert.ToString(((COMAdmin.ICatalogObject)components.get_Item(i)).get_Value("DLL"));
+                            // DLLName is the full path that was installed or just its file name.
+                            if (string.Equals(dll, DLLName, StringComparison.OrdinalIgnoreCase) || string.Equals(System.IO.Path.GetFileName(dll), DLLName, StringComparison.OrdinalIgnoreCase))
+                            {
+                                components.Remove(i);
+                            }
+                        }
+                        components.SaveChanges();
+
+                        break;
+                    }
+                }
+            }
+            catch (System.Runtime.InteropServices.COMException ex)
+            {
+                Log.OutputError("UnInstallLegacyDLL[COMException ErrorCode]=" + ex.ErrorCode);
+                Log.OutputError("UnInstallLegacyDLL[ErrorMessagee]=" + ex.Message);
+                throw ex;
+            }
+            catch (Exception ex)
+            {
+                Log.OutputError("UnInstallLegacyDLL(exception):" + ex.Message);
+                throw ex;
+            }
+            Log.Output("UnInstallLegacyDLL(success)");
         }
 
        #endregion NewCode

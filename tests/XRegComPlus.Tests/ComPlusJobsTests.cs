@@ -47,6 +47,19 @@ namespace XRegComPlus.Tests
         }
 
         [Fact]
+        public void UnInstallLegacyDllRemovesOnlyThatDllFromTheApplication()
+        {
+            string legacy = Path.Combine(Dir, "legacy.dll"), other = Path.Combine(Dir, "other.dll");
+            File.WriteAllText(legacy, "not an assembly");
+            File.WriteAllText(other, "not an assembly");
+            File.WriteAllText(Catalog, "<Catalog><Application ID='{0D1C6F38-2B7E-4E59-8F7A-5C3B9E21D4A6}' Name='Legacy' /></Catalog>");
+            Run("/register", "/legacy", "/assembly:" + legacy, "/applicationname:Legacy", "/throwexception");
+            Run("/register", "/legacy", "/assembly:" + other, "/applicationname:Legacy", "/throwexception");
+            new RegComPlusLib().UnInstallLegacyDLL("Legacy", "Legacy.DLL");
+            Assert.Equal(new[] { "other.dll" }, ProgIDs("Legacy"));
+        }
+
+        [Fact]
         public void LegacyRegisterWithoutApplicationNameDoesNothingAndSucceeds()
         {
             Assert.Equal(0, Run("/register", "/legacy", "/assembly:" + Component, "/throwexception"));
