@@ -534,7 +534,7 @@ namespace RegComPlus
                     }
                     if (args[i].ToLower().StartsWith("/applicationname:"))
                     {
-                        applicationname = args[i].Replace("/applicationname:", "").Replace("\"", "").Replace("'", "");
+                        applicationname = args[i].Substring("/applicationname:".Length).Replace("\"", "").Replace("'", "");
                     }
 
                     if (args[i].ToLower().StartsWith("/assembly:"))
@@ -584,19 +584,19 @@ namespace RegComPlus
 
                     if (args[i].ToLower().StartsWith("/identity:"))
                     {
-                        identity = args[i].Replace("/identity:", "").Replace("\"", "").Replace("'", "");
+                        identity = args[i].Substring("/identity:".Length).Replace("\"", "").Replace("'", "");
                     }
                     if (args[i].ToLower().StartsWith("/password:"))
                     {
                         // Whichever of /password and /encpassword comes last decides which
                         // password is used, though both values are kept.
                         encPassword= false;
-                        password = args[i].Replace("/password:", "").Replace("\"", "").Replace("'", "");
+                        password = args[i].Substring("/password:".Length).Replace("\"", "").Replace("'", "");
                     }
                     if (args[i].ToLower().StartsWith("/encpassword:"))
                     {
                         encPassword= true;
-                        encrypt = args[i].Replace("/encpassword:", "").Replace("\"", "").Replace("'", "");
+                        encrypt = args[i].Substring("/encpassword:".Length).Replace("\"", "").Replace("'", "");
                     }
                     if (args[i].ToLower().StartsWith("/cominteroponly"))
                     {
@@ -605,10 +605,11 @@ namespace RegComPlus
                     }
                 }
                 // Arguments are logged only after parsing, so a /logfilepath anywhere in the list
-                // is already in effect for these lines.
+                // is already in effect for these lines. Password values are masked as below.
                 for (int i = 0; i < args.Length; i++)
                 {
-                    XIN.Log.Output("args["+i.ToString()+"]="+args[i]);
+                    bool isPassword = args[i].ToLower().StartsWith("/password:") || args[i].ToLower().StartsWith("/encpassword:");
+                    XIN.Log.Output("args["+i.ToString()+"]="+(isPassword ? args[i].Substring(0, args[i].IndexOf(':') + 1) + "********" : args[i]));
                 }
                 // Needs /getservicename, /retparmid and /assembly. Without /retparlocation the
                 // value goes under the default key chosen by WriteParam.

@@ -161,6 +161,7 @@ namespace RegComPlus
             loadedtypeLib.GetLibAttr(out pointerTLibAttrs);
 
             RegComPlusLib.TLIBATTR typelibAttrs = (RegComPlusLib.TLIBATTR)Marshal.PtrToStructure(pointerTLibAttrs, typeof(RegComPlusLib.TLIBATTR));
+            loadedtypeLib.ReleaseTLibAttr(pointerTLibAttrs);
 
 
             // The version fields are unsigned 16-bit values cast to short to match the native

@@ -30,6 +30,7 @@ namespace Support
             }
             RegistryKey sm = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(pvRegPath);
             sm.SetValue(ID, pvValue);
+            sm.Close();
 
         }
 
@@ -48,13 +49,22 @@ namespace Support
 
 
                 RegistryKey sm3 = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(regPath, true);
-                // Counts values, not subkeys. If deleting the key then fails, null is returned
-                // although the value is already gone.
+                // Counts values, not subkeys. If deleting the key then fails, as it does while
+                // the key has subkeys, the key stays and the value read is still returned.
                 int subkeys = sm3.GetValueNames().Length;
+                sm.Close();
+                sm2.Close();
+                sm3.Close();
 
                 if (subkeys == 0)
                 {
-                    Microsoft.Win32.Registry.LocalMachine.DeleteSubKey(regPath);
+                    try
+                    {
+                        Microsoft.Win32.Registry.LocalMachine.DeleteSubKey(regPath);
+                    }
+                    catch
+                    {
+                    }
                 }
 
                 return outValue;

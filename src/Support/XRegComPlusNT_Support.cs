@@ -49,8 +49,9 @@ namespace Support
 		public static string Between(string Source, string Left, string Right)
 			{
 			// Uses the last Left and the last Right after it, so "a[1]b[2]" with "[" and "]" gives
-			// "2".
+			// "2". Without Left the result is null.
 			int iRemoveLeftLen = Source.LastIndexOf(Left);
+			if (iRemoveLeftLen < 0) return null;
 			string tMiddle = Source.Remove(0,iRemoveLeftLen+Left.Length);
 			int iMiddleWillSubstringLen = tMiddle.LastIndexOf(Right);
 			return tMiddle.Substring(0,iMiddleWillSubstringLen);
@@ -61,7 +62,7 @@ namespace Support
 		/// </summary>
 		public static String GetFileHash(String PVFile)
 			{
-			FileStream tOpenStream = new FileStream(PVFile, FileMode.Open);
+			FileStream tOpenStream = new FileStream(PVFile, FileMode.Open, FileAccess.Read);
 			System.Security.Cryptography.MD5CryptoServiceProvider x = new System.Security.Cryptography.MD5CryptoServiceProvider();
 			byte[] tBytes = x.ComputeHash(tOpenStream);
 			tOpenStream.Close(); 
@@ -72,11 +73,8 @@ namespace Support
 		public static void WriteIOStream(Stream tIOS, String PVPathFile)
 			{
 			FileStream tFS = new FileStream(PVPathFile,FileMode.Create);
-			byte[] tBytes = new byte[tIOS.Length];
-			// A single Read call is relied on to fill the buffer; lengths above int range do not
-			// fit the cast.
-			tIOS.Read(tBytes,0,(int)tIOS.Length);
-			tFS.Write(tBytes,0,(int)tIOS.Length);
+			// Copies from the stream's position to its end, reading until nothing is left.
+			tIOS.CopyTo(tFS);
 			tFS.Flush();
 			tFS.Close();
 			}
@@ -128,15 +126,15 @@ namespace Support
 			String tNS = LocalObj.GetType().Namespace;
 			XIN.Log.Output("tNS=" + tNS);
 
-			// A null result here makes the copy below throw, which the catch only logs; the path
-			// is returned either way.
+			// A null result here makes the copy below throw.
 			System.IO.Stream tResourceStream = FindResourceStream(PVAssembly,LocalObj);
 
 			XIN.Log.Output("Stream Out Assembly to >" + tFilePath);
 
+			FileStream tFS = null;
 			try
 			{
-			FileStream tFS = new FileStream(tFilePath, FileMode.Create);
+			tFS = new FileStream(tFilePath, FileMode.Create);
 			byte[] tBytes = new byte[tResourceStream.Length];
 			tResourceStream.Read(tBytes,0,(int)tResourceStream.Length);
 			tFS.Write(tBytes,0,(int)tResourceStream.Length);
@@ -147,7 +145,13 @@ namespace Support
 			{
 				XIN.Log.Output("[ExtractAssembly]exception: " + Exp.Message.ToString());
 				XIN.Log.Output("[ExtractAssembly]inner exception: " + (Exp.InnerException != null ? Exp.InnerException.ToString() : ""));
-				
+				// A file that could not be opened, such as one in use, is kept as it stands; a
+				// missing file, a missing resource or a failed write is an error.
+				if (tFS != null || File.Exists(tFilePath) == false) throw;
+			}
+			finally
+			{
+				if (tFS != null) tFS.Close();
 			}
 
 			return tFilePath;
@@ -259,10 +263,10 @@ namespace Support
 		
 		public static String TimeSuperLong()
 		{
-			// Reads the clock once per field, so the parts can come from different instants near a
-			// boundary.
-			return DateTime.Now.Hour.ToString("00")+":"+DateTime.Now.Minute.ToString("00")+":"+DateTime.Now.Second.ToString("00")+":"
-			+DateTime.Now.Millisecond.ToString("0000");
+			// Reads the clock once, so all the parts come from the same instant.
+			DateTime tNow = DateTime.Now;
+			return tNow.Hour.ToString("00")+":"+tNow.Minute.ToString("00")+":"+tNow.Second.ToString("00")+":"
+			+tNow.Millisecond.ToString("0000");
 		}
 
 		public static String XLFormatString(String PVString)

@@ -95,7 +95,9 @@ namespace XRegComPlus.Tests
             Run("/register", "/assembly:" + Component, "/throwexception");
             Assert.Equal(1, Run("/identity:root", "/password:secret", "/encpassword:secret", "/applicationname:" + AppName, "/throwexception"));
             Assert.Equal("Interactive User", (string)App(AppName).Attribute("Identity"));
-            Assert.Equal(0, Run("/identity:root", "/encpassword:secret", "/password:secret", "/applicationname:" + AppName, "/throwexception"));
+            string log = Path.Combine(Dir, "identity.log");
+            Assert.Equal(0, Run("/identity:root", "/encpassword:secret", "/password:secret", "/applicationname:" + AppName, "/logfilepath:" + log, "/throwexception"));
+            Assert.DoesNotContain("secret", File.ReadAllText(log));
             Assert.Equal(1, Run(@"/identity:DOMAIN\nosuchaccount", "/password:secret", "/applicationname:" + AppName, "/throwexception"));
             Assert.Equal(1, Run("/identity:nobody", "/password:", "/applicationname:" + AppName, "/throwexception"));
             Assert.Equal("root", (string)App(AppName).Attribute("Identity"));

@@ -26,6 +26,12 @@ namespace XRegComPlus.Tests
             Assert.NotNull(Registry.LocalMachine.OpenSubKey(key));
             Assert.Equal("2", ProcessParams.ReadParamString(key, "b"));
             Assert.Null(Registry.LocalMachine.OpenSubKey(key));
+            // A key that keeps a subkey cannot be deleted; the value read is returned all the same.
+            ProcessParams.WriteParam(key + @"\Child", "c", "3");
+            ProcessParams.WriteParam(key, "d", "4");
+            Assert.Equal("4", ProcessParams.ReadParamString(key, "d"));
+            Assert.Equal("3", ProcessParams.ReadParamString(key + @"\Child", "c"));
+            Registry.LocalMachine.DeleteSubKey(key);
         }
 
         [Fact]
@@ -80,18 +86,23 @@ namespace XRegComPlus.Tests
         {
             string file = Path.Combine(Dir, "text.txt");
             Utility.WriteFileFromString(file, "abc");
-            Assert.Equal("900150983CD24FB0D6963F7D28E17F72", Utility.GetFileHash(file));
+            using (File.OpenRead(file))
+            {
+                Assert.Equal("900150983CD24FB0D6963F7D28E17F72", Utility.GetFileHash(file));
+            }
             Utility.WriteFileFromString(file, "xyz");
             Assert.Equal("xyz", Utility.ReadFileIntoString(file));
             Utility.AppendStringToFile("line", file);
             Assert.Equal(Encoding.ASCII.GetBytes("xyz").Concat(Encoding.Unicode.GetBytes("line" + Environment.NewLine)), File.ReadAllBytes(file));
-            Utility.WriteIOStream(new MemoryStream(new byte[] { 1, 2, 3 }), file);
-            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(file));
+            Utility.WriteIOStream(new MemoryStream(new byte[] { 1, 2, 3 }) { Position = 1 }, file);
+            Assert.Equal(new byte[] { 2, 3 }, File.ReadAllBytes(file));
 
             string extracted = Utility.ExtractAssembly("complusplaceholder.DLL", typeof(RegComPlusLib).Assembly);
             Assert.Equal("ComPlusPlaceHolder", System.Reflection.Assembly.Load(File.ReadAllBytes(extracted)).GetName().Name);
             File.Delete(extracted);
             Assert.Null(Utility.FindResourceStream("missing.dll", typeof(RegComPlusLib).Assembly));
+            Assert.Throws<NullReferenceException>(() => Utility.ExtractAssembly("missing.dll", typeof(RegComPlusLib).Assembly));
+            File.Delete(Path.Combine(Path.GetDirectoryName(typeof(RegComPlusLib).Assembly.Location), "missing.dll"));
             Assert.Equal(@"C:\app\", Utility.DetermineRootPath(@"C:\app\bin\x.dll", @"bin\x.dll"));
             Assert.Null(Utility.DetermineRootPath(@"C:\app\bin\x.dll", @"lib\x.dll"));
         }
@@ -100,6 +111,7 @@ namespace XRegComPlus.Tests
         public void ValueHelpersFollowTheirRules()
         {
             Assert.Equal("2", Utility.Between("a[1]b[2]", "[", "]"));
+            Assert.Null(Utility.Between("a1]b", "[", "]"));
             Assert.True(Utility.CompByteArray(new byte[] { 1, 2 }, new byte[] { 1, 2 }));
             Assert.False(Utility.CompByteArray(new byte[] { 1, 2 }, new byte[] { 1, 3 }));
             Assert.False(Utility.CompArray(new[] { 1, 2 }, new[] { 1, 2, 3 }));
