@@ -35,7 +35,7 @@ namespace RegComPlus
         private System.Windows.Forms.Label label2;
         private System.Windows.Forms.Button btnGetAppName;
         private System.Windows.Forms.TextBox tbUser;
-        private System.Windows.Forms.Label tddsdsd;
+        private System.Windows.Forms.Label lblUserName;
         private System.Windows.Forms.Label label3;
         private System.Windows.Forms.TextBox tbPassword;
         private System.Windows.Forms.Button btnSetIdentity;
@@ -99,7 +99,7 @@ namespace RegComPlus
             this.label2 = new System.Windows.Forms.Label();
             this.btnGetAppName = new System.Windows.Forms.Button();
             this.tbUser = new System.Windows.Forms.TextBox();
-            this.tddsdsd = new System.Windows.Forms.Label();
+            this.lblUserName = new System.Windows.Forms.Label();
             this.label3 = new System.Windows.Forms.Label();
             this.tbPassword = new System.Windows.Forms.TextBox();
             this.btnSetIdentity = new System.Windows.Forms.Button();
@@ -244,14 +244,14 @@ namespace RegComPlus
             this.tbUser.Size = new System.Drawing.Size(160, 20);
             this.tbUser.TabIndex = 14;
             // 
-            // tddsdsd
+            // lblUserName
             // 
-            this.tddsdsd.Location = new System.Drawing.Point(8, 114);
-            this.tddsdsd.Name = "tddsdsd";
-            this.tddsdsd.Size = new System.Drawing.Size(64, 16);
-            this.tddsdsd.TabIndex = 15;
-            this.tddsdsd.Text = "User Name:";
-            this.tddsdsd.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+            this.lblUserName.Location = new System.Drawing.Point(8, 114);
+            this.lblUserName.Name = "lblUserName";
+            this.lblUserName.Size = new System.Drawing.Size(64, 16);
+            this.lblUserName.TabIndex = 15;
+            this.lblUserName.Text = "User Name:";
+            this.lblUserName.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
             // 
             // label3
             // 
@@ -337,7 +337,7 @@ namespace RegComPlus
             this.Controls.Add(this.btnSetIdentity);
             this.Controls.Add(this.label3);
             this.Controls.Add(this.tbPassword);
-            this.Controls.Add(this.tddsdsd);
+            this.Controls.Add(this.lblUserName);
             this.Controls.Add(this.tbUser);
             this.Controls.Add(this.btnGetAppName);
             this.Controls.Add(this.label2);
