@@ -716,7 +716,7 @@ namespace RegComPlus
                 XIN.Log.Output("encpassword=" + (encrypt.Length != 0 ? "********" : ""));
                 XIN.Log.Output("assembly=" + assemblyPath);
                 XIN.Log.Output("legacy=" + legacy.ToString());
-                XIN.Log.Output("applicationname=" + applicationname.ToString());
+                XIN.Log.Output("applicationname=" + applicationname);
                 XIN.Log.Output("Command Processed Succesfully");
 
                 // Reached only when no block threw; an argument list that matches no block also

@@ -759,7 +759,6 @@ namespace RegComPlus
             catch (System.Exception ex)
             {
                 Log.OutputWarning("GetServiceName[exception]:"+ex.Message);
-                string temp = ex.Message;
                  serviceName = System.IO.Path.GetFileNameWithoutExtension(pvPathFile);
             
             }

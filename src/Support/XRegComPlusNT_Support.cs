@@ -143,7 +143,7 @@ namespace Support
 			}
 			catch(Exception Exp)
 			{
-				XIN.Log.Output("[ExtractAssembly]exception: " + Exp.Message.ToString());
+				XIN.Log.Output("[ExtractAssembly]exception: " + Exp.Message);
 				XIN.Log.Output("[ExtractAssembly]inner exception: " + (Exp.InnerException != null ? Exp.InnerException.ToString() : ""));
 				// A file that could not be opened, such as one in use, is kept as it stands; a
 				// missing file, a missing resource or a failed write is an error.
