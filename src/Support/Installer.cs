@@ -33,27 +33,27 @@ namespace Support
             //====================================================
             // Convert dotted notation into version number
             //====================================================
-            string[] __Vec         = PVVersion.Split('.');
+            string[] tVec          = PVVersion.Split('.');
             long     tVecVer = 0;
             // Split always yields at least one element. An empty or non-numeric part makes
             // Convert.ToInt64 throw FormatException, and parts after the third are ignored.
-            if (__Vec.Length > 0)
+            if (tVec.Length > 0)
             {
                 // 65536 * 16 * 16 is 2^24, so the first part starts at bit 24. For example,
                 // "2.1.5" gives 2*16777216 + 1*65536 + 5 = 33619973.
-                tVecVer    += (Convert.ToInt64(__Vec[0])) * 65536 * 16 * 16;
+                tVecVer    += (Convert.ToInt64(tVec[0])) * 65536 * 16 * 16;
             }
             XIN.Log.Output("tVecVer=" + tVecVer);
-            if (__Vec.Length > 1)
+            if (tVec.Length > 1)
             {
                 // The second part sits at 2^16, so values above 255 carry into the first part's
                 // bits. A third part above 65535 likewise carries into the second part's bits.
-                tVecVer    += (Convert.ToInt64(__Vec[1])) * 65536;
+                tVecVer    += (Convert.ToInt64(tVec[1])) * 65536;
             }
             XIN.Log.Output("tVecVer=" + tVecVer);
-            if (__Vec.Length > 2)
+            if (tVec.Length > 2)
             {
-                tVecVer    += Convert.ToInt64(__Vec[2]);
+                tVecVer    += Convert.ToInt64(tVec[2]);
             }
             XIN.Log.Output("tVecVer=" + tVecVer);
             return tVecVer;
