@@ -69,12 +69,8 @@ namespace Support
 
                 return outValue;
             }
-            catch (Exception z)
+            catch
             {
-                if (z != null)
-                {
-                    return null;
-                }
                 return null;
             }
         }
